@@ -267,11 +267,9 @@ public class Job
                 audit.success = false;
                 audit.finished_on = System.DateTime.Now;
                 audit.duration = audit.finished_on - audit.started_on;
-                // response.Content is an object, so this appends its type name, not the body; the
-                // body is already in audit.response.
-                audit.errors = "HTTP REPONSE FAILED in DownloadJobsListAsync: " + response.StatusCode + " " + response.Content;
+                audit.errors = "HTTP REPONSE FAILED in DownloadJobsListAsync: " + response.StatusCode + " " + stringResult;
 
-                DataFunctions.AuditLog(log: audit, errors: "HTTP REPONSE FAILED in DownloadJobsListAsync: " + response.StatusCode + " " + response.Content);
+                DataFunctions.AuditLog(log: audit, errors: "HTTP REPONSE FAILED in DownloadJobsListAsync: " + response.StatusCode + " " + stringResult);
             }
         }
         catch (Exception ex)
@@ -357,9 +355,9 @@ public class Job
                 audit.success = false;
                 audit.finished_on = System.DateTime.Now;
                 audit.duration = audit.finished_on - audit.started_on;
-                audit.errors = "HTTP REPONSE FAILED in DownloadJobCollegeDataAsync: " + response.StatusCode + " " + response.Content;
+                audit.errors = "HTTP REPONSE FAILED in DownloadJobCollegeDataAsync: " + response.StatusCode + " " + stringResult;
 
-                DataFunctions.AuditLog(log: audit, errors: "HTTP REPONSE FAILED in DownloadJobCollegeDataAsync: " + response.StatusCode + " " + response.Content);
+                DataFunctions.AuditLog(log: audit, errors: "HTTP REPONSE FAILED in DownloadJobCollegeDataAsync: " + response.StatusCode + " " + stringResult);
             }
         }
         catch (Exception ex)
