@@ -45,7 +45,7 @@ public static class GetGotServer
         {
             lock (jobs)
             {
-                return jobs.Where(j => !string.IsNullOrWhiteSpace(login?.Email) && j.Upload.LoginDetails.Email == login.Email).ToList();
+                return jobs.Where(j => j.Upload.LoginDetails.Email == login?.Email).ToList();
             }
         }
 
