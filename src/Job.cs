@@ -42,7 +42,6 @@ public class Job
         DateTime dAdv;
         DateTime dCls;
 
-        // Defaults to today so the upload can still be built when the dates do not parse.
         dAdv = System.DateTime.Now;
         dCls = System.DateTime.Now;
 
@@ -118,8 +117,7 @@ public class Job
 
 
 
-        // If parsing fails, the error is recorded but the upload still goes ahead with today's
-        // dates; a later exception or HTTP failure overwrites this message.
+        // If parsing fails, the error is returned and nothing is posted.
         try
         {
             // Both dates share one try, so if the advertising date fails, the closing date is not
@@ -130,6 +128,7 @@ public class Job
         catch (Exception)
         {
             r.Errors = "Both Date Advertising and Closing Date are required.";
+            return r;
         }
 
         try

@@ -91,7 +91,8 @@ public class GetGotApiTests
 
         await api.PostToGetGotAsync(Arguments("V1", "PRM", strClosingDate: ""));
         Assert.Equal("Both Date Advertising and Closing Date are required.", api.postedJob.Errors);
-        Assert.Equal(api.postedJob.JobId.ToString(), Execute("SELECT GETGOT_VAC_ID FROM VACANCY WHERE CODE_ID = 'V1'"));
+        Assert.Equal(Guid.Empty, api.postedJob.JobId);
+        Assert.Equal(2L, Execute("SELECT COUNT(*) FROM GETGOT_AUDIT"));
 
         SetParameter("GETGOT_UL", "");
         await api.PostToGetGotAsync(Arguments("V2", "PRM"));
