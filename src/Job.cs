@@ -153,7 +153,7 @@ public class Job
                     JobTitle = strDesc,                   
                     Location = strLocation,
                     JobType = (strConTypeId.Length > 0 ? new Guid(strConTypeId) : Guid.Empty),
-                    Salary = System.Convert.ToDecimal(strMaxSal),
+                    Salary = (strMaxSal.Length > 0 ? System.Convert.ToDecimal(strMaxSal) : 0),
                     SalaryDescription = strMinSal + " - " + strMaxSal,
                     IsInternal = false
                 }

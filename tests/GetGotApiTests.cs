@@ -77,7 +77,7 @@ public class GetGotApiTests
     }
 
     [Fact]
-    public async Task PostRulesForContractTypeDatesAndLogin()
+    public async Task PostRulesForContractTypeSalaryDatesAndLogin()
     {
         using WebApplication server = StartGetGot();
         SetParameter("GETGOT_CON_TMP", "11111111-2222-3333-4444-555555555555");
@@ -89,10 +89,14 @@ public class GetGotApiTests
         await api.PostToGetGotAsync(Arguments("V1", "XYZ"));
         Assert.Equal(Guid.Empty, LastSentJob().JobType);
 
+        await api.PostToGetGotAsync(Arguments("V1", "PRM").Replace("SAL_MAX=30000", "SAL_MAX="));
+        Assert.Equal("", api.postedJob.Errors);
+        Assert.Equal(0m, LastSentJob().Salary);
+
         await api.PostToGetGotAsync(Arguments("V1", "PRM", strClosingDate: ""));
         Assert.Equal("Both Date Advertising and Closing Date are required.", api.postedJob.Errors);
         Assert.Equal(Guid.Empty, api.postedJob.JobId);
-        Assert.Equal(2L, Execute("SELECT COUNT(*) FROM GETGOT_AUDIT"));
+        Assert.Equal(3L, Execute("SELECT COUNT(*) FROM GETGOT_AUDIT"));
 
         SetParameter("GETGOT_UL", "");
         await api.PostToGetGotAsync(Arguments("V2", "PRM"));
