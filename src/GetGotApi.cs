@@ -84,9 +84,7 @@ public class GetGotApi
 
         jobsList = new List<JobProxyList>();
 
-        var result = await _job.DownloadJobsListAsync();
-
-        jobsList = result;
+        jobsList = await _job.DownloadJobsListAsync();
 
         // jobsList is null when the download failed; that null is passed on as is.
         DataFunctions.SetLocalApplicantFigures(paramJobList: jobsList);

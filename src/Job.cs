@@ -177,9 +177,7 @@ public class Job
                 // logs as success and then reaches the catch, which logs a second failed audit.
                 DataFunctions.AuditLog(log: audit);
 
-                Guid strJobId = Guid.Parse(stringResult);
-
-                r.JobId = strJobId;
+                r.JobId = Guid.Parse(stringResult);
             }
             else
             {
