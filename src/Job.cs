@@ -42,9 +42,6 @@ public class Job
         DateTime dAdv;
         DateTime dCls;
 
-        dAdv = System.DateTime.Now;
-        dCls = System.DateTime.Now;
-
         string strMessage = "";
 
         string strDateAdv = JSLibrary.HRGlobalFunctions.gfncGetArgument(in_str: strData, arg_name: "DATE_ADV");
